@@ -1238,12 +1238,12 @@ namespace DllInstantMan
 
                 //만약 뷰어창에 하나라도 떠있으면 PlayBack은 제외 한다.
                 {
-                    Guid Uid = ((CloseInfo)sender).nUID;
+                    Guid Uid = GetParentUID(((CloseInfo)sender).nUID);
                     lock (m_dicAuthoritedDevcie)
                     {
                         // Playback authority for a device is released only when its last viewer
-                        // closes. The key and the removed list entry are both nUID, so this
-                        // matches only when device id and camera id are the same value.
+                        // closes. The key is the camera's device and nUID, the camera, is removed
+                        // from its list.
                         if (((CloseInfo)sender).bPlayBack && m_dicAuthoritedDevcie.ContainsKey(Uid))
                         {
                             if (m_dicAuthoritedDevcie.Count != 0)

@@ -254,7 +254,8 @@ namespace DllInstantMan
             req.m_nSubCommand = get_authority ? SUB_REQ_TYPE.CMS_REQ_STREAM_AUTHORITY_PLAYBACK_S : SUB_REQ_TYPE.CMS_REQ_STREAM_AUTHORITY_PLAYBACK_E;
             req.m_nNodeUuid = nCamUID;
             req.m_lstData.Add(new CommonLib.Control.SearchAuthority { Uuid = Device_UID, m_nStreamType = STREAM_TYPE.BACKUP_STREAM });
-            m_bWaitAuthority = get_authority;
+            if (get_authority)
+                m_bWaitAuthority = true;
             return DelRequest(ref req);
         }
 

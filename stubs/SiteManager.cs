@@ -65,10 +65,10 @@ namespace SiteStandIn
             Console.WriteLine("[site] " + strLine);
         }
 
-        public bool Printed(string strText)
+        public int Count(string strText)
         {
             lock (m_lstOutput)
-                return m_lstOutput.Exists(l => l.Contains(strText));
+                return m_lstOutput.Count(l => l.Contains(strText));
         }
 
         #region site file
