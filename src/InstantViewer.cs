@@ -23,7 +23,7 @@ namespace DllInstantMan
         public Log CurrentLog = new Log();
         public Guid CurrentEventId;
         public Guid CurrentCamId;
-        public DateTime StartTime;
+        public DateTime StartTime { get; set; }
         public InstantViewerPopupInfo m_CurInsPopUpInfo = new InstantViewerPopupInfo();
         public bool bTimeLineLoad;
         public LAYOUT_PATTERN CurLayoutPattern;
