@@ -124,7 +124,7 @@ namespace Tests
                 Assert.Equal(30, back(s.Man.GetDeviceTime(now, now, old, true)));         // manual: at least 30 s
                 Assert.Equal(10, back(s.Man.GetDeviceTime(now, now, old, false)));        // automatic: the pre-time
                 Assert.Equal(0, back(s.Man.GetDeviceTime(now, now, old, false, true)));   // automatic POS: none
-                Assert.Equal(10, back(s.Man.GetDeviceTime(now, now.AddHours(1), new SYSTEM_TIME(now.AddHours(1).AddSeconds(-120)), false).AddSeconds(-3600)))); // device clock ahead
+                Assert.Equal(10, back(s.Man.GetDeviceTime(now, now.AddHours(1), new SYSTEM_TIME(now.AddHours(1).AddSeconds(-120)), false).AddSeconds(-3600))); // device clock ahead
                 Assert.Equal(recent.ToDateTime().AddSeconds(-30), s.Man.GetDeviceTime(now, now, recent, false).ToDateTime()); // within 30 s: 30 s
                 Assert.Equal(play.ToDateTime(), s.Man.GetPosDeviceTime(now, now, old, play).ToDateTime());
                 Assert.Equal(recent.ToDateTime().AddSeconds(-30), s.Man.GetPosDeviceTime(now, now, recent, play).ToDateTime());
