@@ -170,6 +170,7 @@ namespace CommonCustomControlLib.CustomControls.Tile
             if (m_Status.m_CamUuid != Guid.Empty)
                 SendMedia(REQ_TYPE.CMS_REQ_MEDIA_CLOSE);
             m_Status = new TileStatus();
+            m_strPreset = "";
             Invalidate();
         }
 
