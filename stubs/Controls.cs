@@ -29,7 +29,6 @@ namespace CommonLib.Control
     public class PtzCtrl
     {
         public Guid Uuid; // the camera
-        public string m_strCommand = "";
     }
 
     public class ShowViewer
@@ -58,7 +57,7 @@ namespace CommonLib.Control
 
 namespace CommonCustomControlLib
 {
-    public enum LAYOUT_PATTERN { VSPT_SINGLE, VSPT_QUAD }
+    public enum LAYOUT_PATTERN { VSPT_SINGLE }
 }
 
 namespace CommonCustomControlLib.CustomControls
@@ -254,7 +253,7 @@ namespace CommonCustomControlLib.CustomControls.Tile
 
 namespace CommonMessageForms
 {
-    public enum MSG_IMAGE_TYPE { MSG_INFO, MSG_ERROR }
+    public enum MSG_IMAGE_TYPE { MSG_INFO }
 
     public delegate void DeleCloseForm();
 
@@ -274,7 +273,7 @@ namespace CommonMessageForms
             Size = new Size(360, 170);
             Location = new Point(screen.Bounds.X + (screen.Bounds.Width - Width) / 2, screen.Bounds.Y + (screen.Bounds.Height - Height) / 2);
             PictureBox icon = new PictureBox { Dock = DockStyle.Left, Width = 48, SizeMode = PictureBoxSizeMode.CenterImage };
-            icon.Image = (nImageType == MSG_IMAGE_TYPE.MSG_ERROR ? SystemIcons.Error : SystemIcons.Information).ToBitmap();
+            icon.Image = SystemIcons.Information.ToBitmap();
             Button btnOk = new Button { Text = "OK", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
             btnOk.Click += (s, e) => Close();
             Controls.Add(m_lbMessage);

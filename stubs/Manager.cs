@@ -86,7 +86,6 @@ namespace CommonLib.IManager
 
     public class MediaObj
     {
-        public Guid m_Uuid;
     }
 
     public interface IBaseMan

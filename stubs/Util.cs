@@ -57,8 +57,6 @@ namespace CommonLib
 
         public static bool operator <=(SYSTEM_TIME a, SYSTEM_TIME b) { return a.ToDateTime() <= b.ToDateTime(); }
         public static bool operator >=(SYSTEM_TIME a, SYSTEM_TIME b) { return a.ToDateTime() >= b.ToDateTime(); }
-        public static bool operator <(SYSTEM_TIME a, SYSTEM_TIME b) { return a.ToDateTime() < b.ToDateTime(); }
-        public static bool operator >(SYSTEM_TIME a, SYSTEM_TIME b) { return a.ToDateTime() > b.ToDateTime(); }
     }
 
     // The program's INI file, beside the program.
