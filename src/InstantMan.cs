@@ -44,7 +44,7 @@ namespace DllInstantMan
         private uint m_xScreenID = 11;
         private int m_nCurrentViewerCount = 0;
         private CommonLib.IManager.DeleRequest Del_Request;
-        private Dictionary<uint, bool> m_dicXScreenID;
+        private Dictionary<uint, bool> m_dicXScreenID = new Dictionary<uint, bool>();
         private Dictionary<uint, ViewerInfo> m_OrderInstantViewr = new Dictionary<uint, ViewerInfo>();
         private int m_order = 0;
         private List<string> StrKeyWord = new List<string>();    
@@ -287,7 +287,8 @@ namespace DllInstantMan
         {
             if (m_DataCenter.SysInfo != null)
             {
-                m_nMaxViewerCount = m_DataCenter.SysInfo.m_nInstantViewerCount;
+                // The count is set with its screen id slots added or removed.
+                UpdateViewerMaxCount(m_DataCenter.SysInfo.m_nInstantViewerCount);
             }
             else
             {

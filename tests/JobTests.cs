@@ -256,6 +256,14 @@ namespace Tests
                 s.Line("system m_nInstantDiscardDuration=1"); // the open viewer's timer follows
                 s.WaitViewers(0);
 
+                s.Line("system m_nInstantViewerCount=10");   // ten viewers get ten screen ids, 11 to 20
+                for (int i = 0; i < 10; i++)
+                    s.Line("open CAM-LOBBY type=" + (1000 + i));
+                s.WaitViewers(10);
+                Assert.True(Session.WaitFor(() => s.Site.Count("request CMS_REQ_MEDIA_OPEN/CMS_REQ_NONE param 20") == 1));
+                Assert.Equal(2, s.Site.Count("request CMS_REQ_MEDIA_OPEN/CMS_REQ_NONE param 11")); // once before, once now
+                Ui.Run(() => s.Viewers.ForEach(x => x.Close()));
+
                 s.Line("group");                              // the backup right is taken away
                 s.Line("action CAM-GATE CAMERA_NPLAYBACK CAM-GATE");
                 Assert.True(Session.WaitFor(() => s.Viewers.Count == 1 && !s.Viewers[0].m_CurInsPopUpInfo.bPlayBack));
