@@ -81,7 +81,7 @@ namespace Tests
         {
             using (Session s = new Session())
             {
-                s.Line("system m_nNewEventDiscardTime=3");
+                s.Line("system m_nNewEventDiscardTime=8");
                 s.Line("action DOOR-1 CAMERA CAM-LOBBY");
                 InstantViewer first = s.WaitViewers(1)[0];
                 long nFirstLog = first.CurrentLog.m_nLogID;
@@ -94,7 +94,7 @@ namespace Tests
                 s.Line("action DOOR-1 CAMERA CAM-LOBBY"); // within the discard time
                 Thread.Sleep(1200);
                 Assert.Equal(nFirstLog, first.CurrentLog.m_nLogID);
-                Thread.Sleep(2500);
+                Assert.True(Session.WaitFor(() => DateTime.Now > first.StartTime.AddSeconds(8.3), 10000));
                 s.Line("action HA-1 CAMERA CAM-STORE");
                 Assert.True(Session.WaitFor(() => first.CurrentLog.Uuid == Uid("HA-1")));
                 Assert.Equal(4, s.Viewers.Count);
