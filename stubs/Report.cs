@@ -127,9 +127,7 @@ namespace ReportLib
         {
             if (!m_bRtf)
                 return;
-            List<string> lines = new List<string> { string.Join("\t", m_lstColumn.ConvertAll(c => c[1])) };
-            m_lstRow.ForEach(r => lines.Add(string.Join("\t", r)));
-            WriteRtf(strHtmlPath.Substring(0, strHtmlPath.Length - 5), m_strTitle, lines);
+            WriteRtf(strHtmlPath.Substring(0, strHtmlPath.Length - 5), m_strTitle, Table().ConvertAll(r => string.Join("\t", r)));
         }
 
         public void SaveReportAsPDF(string strPath)
@@ -143,17 +141,14 @@ namespace ReportLib
                 XFont font = new XFont("DejaVu Sans", 11);
                 gfx.DrawString(m_strTitle, title, XBrushes.Black, new XPoint(40, 60));
                 double y = 100;
-                List<string[]> lines = new List<string[]> { m_lstColumn.ConvertAll(c => c[1]).ToArray() };
-                lines.AddRange(m_lstRow);
-                foreach (string[] line in lines)
+                foreach (string[] line in Table())
                 {
                     for (int i = 0; i < line.Length; i++)
                         gfx.DrawString(line[i], font, XBrushes.Black, new XPoint(40 + i * 160, y));
                     y += 20;
                 }
             }
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(strPath)));
-            doc.Save(strPath);
+            doc.Save(CreateFolder(strPath));
         }
 
         public void SaveReportWithNoData(string strYear, string strMonth, string strPath)
@@ -168,10 +163,23 @@ namespace ReportLib
             Write(strPath, sb.Append("}\n").ToString());
         }
 
-        private static void Write(string strPath, string strText)
+        // The column headers, then the rows.
+        private List<string[]> Table()
+        {
+            List<string[]> table = new List<string[]> { m_lstColumn.ConvertAll(c => c[1]).ToArray() };
+            table.AddRange(m_lstRow);
+            return table;
+        }
+
+        private static string CreateFolder(string strPath)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(strPath)));
-            File.WriteAllText(strPath, strText);
+            return strPath;
+        }
+
+        private static void Write(string strPath, string strText)
+        {
+            File.WriteAllText(CreateFolder(strPath), strText);
         }
 
         private static string Escape(string s) { return System.Security.SecurityElement.Escape(s); }

@@ -76,11 +76,16 @@ namespace CommonLib
                     string line = strLine.Trim();
                     if (line.StartsWith("[") && line.EndsWith("]"))
                         strCurSection = line.Substring(1, line.Length - 2);
-                    else if (strCurSection == strSection && line.IndexOf('=') > 0 && line.Substring(0, line.IndexOf('=')).Trim() == strKey)
+                    else if (strCurSection == strSection && IsKey(line, strKey))
                         return line.Substring(line.IndexOf('=') + 1).Trim();
                 }
                 return "";
             }
+        }
+
+        private static bool IsKey(string strLine, string strKey)
+        {
+            return strLine.IndexOf('=') > 0 && strLine.Substring(0, strLine.IndexOf('=')).Trim() == strKey;
         }
 
         public static void SetIniValue(string strSection, string strKey, string strValue)
@@ -99,7 +104,7 @@ namespace CommonLib
                     int i = nSection + 1;
                     for (; i < lines.Count && !lines[i].Trim().StartsWith("["); i++)
                     {
-                        if (lines[i].IndexOf('=') > 0 && lines[i].Substring(0, lines[i].IndexOf('=')).Trim() == strKey)
+                        if (IsKey(lines[i], strKey))
                         {
                             lines[i] = strKey + "=" + strValue;
                             break;
