@@ -27,6 +27,8 @@ namespace Example
             site.AcceptInput(m_InstantMan.GetInput(MAN_TYPE.MNG_SITE));
             m_InstantMan.AcceptInput(site.m_Input);
             m_InstantMan.StartService();
+            // A logout stops the service: it is started again before each login, after the events queued before it.
+            site.LoginComing += () => m_InstantMan.PushMessage(new Action(() => m_InstantMan.StartService()));
         }
 
         protected override void OnShown(EventArgs e)

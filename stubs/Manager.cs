@@ -212,6 +212,8 @@ namespace CommonLib.IManager
                         Invoke(new DeleOnEvent(OnEvent), msg);
                     else if (msg is RequestObj)
                         Invoke(new Func<RequestObj, int>(OnResponse), msg);
+                    else if (msg is Action)
+                        Invoke((Action)msg);
                 }
                 catch (ObjectDisposedException) { return; }
                 catch (Exception ex) { System.Diagnostics.Trace.WriteLine("[" + GetType().Name + "] message failed: " + ex); }

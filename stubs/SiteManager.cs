@@ -35,6 +35,7 @@ namespace SiteStandIn
 
         public SiteInput m_Input;
         public List<string> m_lstOutput = new List<string>(); // every line printed
+        public event Action LoginComing; // the host starts its managers' services before each login
         private Dictionary<MAN_TYPE, IManInput> m_dicInput = new Dictionary<MAN_TYPE, IManInput>();
         private DataCenter m_DataCenter = DataCenter.GetInstance();
         private Dictionary<Guid, EventActionTable> m_dicAction = new Dictionary<Guid, EventActionTable>();
@@ -346,6 +347,8 @@ namespace SiteStandIn
                     Thread.Sleep((int)(double.Parse(arg[1], System.Globalization.CultureInfo.InvariantCulture) * 1000));
                     return;
                 case "login":
+                    if (LoginComing != null)
+                        LoginComing();
                     m_strPassword = arg[2];
                     m_UserGroup.m_nPermission = Rights(arg.Skip(3));
                     evt = new EventObj(EVENT_TYPE.CMS_EVENT_LOGIN);

@@ -312,7 +312,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job11_LogoutClosesTheViewersAndStopsTheService()
+        public void Job11_LogoutClosesTheViewersAndStopsTheServiceUntilTheNextLogin()
         {
             using (Session s = new Session())
             {
@@ -326,6 +326,10 @@ namespace Tests
                 s.Line("open CAM-GATE");
                 Thread.Sleep(1000);
                 Assert.Equal(1, s.Site.Count("request CMS_REQ_GET_OBJECT/CMS_REQ_SHOW_INSTANT"));
+                s.Line("login admin 1234 backup");
+                Assert.True(Session.WaitFor(() => s.Site.Count("request CMS_REQ_GET_OBJECT/CMS_REQ_SYSTEM") == 2));
+                s.Line("action CAM-LOBBY CAMERA CAM-LOBBY");
+                s.WaitViewers(1);
             }
         }
     }
