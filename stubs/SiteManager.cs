@@ -278,7 +278,10 @@ namespace SiteStandIn
                     DateTime start;
                     if (!m_dicRecordStart.TryGetValue(calendar.Uuid, out start) || calendar.m_nYear == 0)
                         return RES_CODE.RES_ERR_FAILURE_SOME;
-                    for (DateTime day = new DateTime(calendar.m_nYear, calendar.m_nMonth, 1); day.Month == calendar.m_nMonth && day <= DateTime.Today; day = day.AddDays(1))
+                    // Recorded days run to the recorder's today, in its time zone as the playback time is.
+                    Recorder recorder = m_DataCenter.GetChannel(m_DataCenter.GetChannel(calendar.Uuid).ParentUuid) as Recorder;
+                    DateTime today = recorder.m_TimeZone == null ? DateTime.Today : TimeZoneInfo.ConvertTime(DateTime.Now, recorder.m_TimeZone.GetTimeZoneInfo()).Date;
+                    for (DateTime day = new DateTime(calendar.m_nYear, calendar.m_nMonth, 1); day.Month == calendar.m_nMonth && day <= today; day = day.AddDays(1))
                     {
                         if (day >= start.Date)
                             calendar.m_lstDay.Add(day.Day);
