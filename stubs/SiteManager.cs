@@ -239,10 +239,13 @@ namespace SiteStandIn
                 try
                 {
                     req.m_nResCode = Answer(req);
-                    Print(string.Format("answer {0}/{1} {2}", req.m_nCommand, req.m_nSubCommand, req.m_nResCode));
-                    IManInput input;
-                    if (m_dicInput.TryGetValue(req.PopRequestor(), out input))
-                        input.OnResponse(req);
+                    lock (m_lstOutput) // the answer is counted once it is handed on
+                    {
+                        Print(string.Format("answer {0}/{1} {2}", req.m_nCommand, req.m_nSubCommand, req.m_nResCode));
+                        IManInput input;
+                        if (m_dicInput.TryGetValue(req.PopRequestor(), out input))
+                            input.OnResponse(req);
+                    }
                 }
                 catch (Exception ex)
                 {

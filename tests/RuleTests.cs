@@ -35,7 +35,9 @@ namespace Tests
                 Func<string, bool, int> request = (strCamera, bStart) => Ui.Run(() => { RequestObj req = Authority("NVR-NEWYORK", strCamera, bStart); return s.Man.Request(ref req); });
                 Assert.Equal(0, request("CAM-GATE", true));
                 Assert.True(Session.WaitFor(() => s.Site.Count("answer CMS_REQ_POLICY/CMS_REQ_STREAM_AUTHORITY_PLAYBACK_S") == 1));
-                Ui.Run(() => { }); // the answer has reached the manager
+                System.Threading.ManualResetEvent handled = new System.Threading.ManualResetEvent(false);
+                s.Man.PushMessage(new Action(() => handled.Set()));
+                Assert.True(handled.WaitOne(5000)); // the answer, queued before, has reached the manager
                 Assert.Equal(-1, request("CAM-ATTIC", true));   // the device holds it already
                 Assert.Equal(-1, request("CAM-GATE", false));   // another camera still uses it
                 Assert.Equal(0, request("CAM-ATTIC", false));   // the last one: the server is asked
