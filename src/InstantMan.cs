@@ -184,12 +184,11 @@ namespace DllInstantMan
             if (m_LogQueue == null)
                 return;
 
+            int max = 0;
             lock (m_LogQueue)
             {
                 if (m_LogQueue.Count == 0)
                     return;
-
-                int max = 0;
 
                 // The queue is drained at most DEF_VALUE.MAX_INSTANT_VIEWER_CNT entries per pass,
                 // and OnEvent already caps it at that size, so one pass normally empties it.
@@ -197,22 +196,26 @@ namespace DllInstantMan
                     max = DEF_VALUE.MAX_INSTANT_VIEWER_CNT;
                 else
                     max = m_LogQueue.Count;
+            }
 
-                for (int i = 0; i < max; i++)
-                {
-                    EventObj evt_obj = (EventObj)m_LogQueue.Dequeue();
+            // The lock is held only to dequeue: DoEventAction waits for the UI thread, whose
+            // OnEvent takes the same lock to queue the next event.
+            for (int i = 0; i < max; i++)
+            {
+                EventObj evt_obj;
+                lock (m_LogQueue)
+                    evt_obj = (EventObj)m_LogQueue.Dequeue();
 
-                    // A stop in the middle of a batch abandons the entries left in it; the ones
-                    // already dequeued in this pass are not put back.
-                    if (m_nStatus == SERVICE_STATUS.SRV_STATUS_STOP)
-                        return;
-                    // While viewers are hidden, each event is still dequeued and then dropped, so
-                    // it is not replayed once m_bShowViewer turns true again.
-                    if (m_bShowViewer == false)
-                        continue;
+                // A stop in the middle of a batch abandons the entries left in it; the ones
+                // already dequeued in this pass are not put back.
+                if (m_nStatus == SERVICE_STATUS.SRV_STATUS_STOP)
+                    return;
+                // While viewers are hidden, each event is still dequeued and then dropped, so
+                // it is not replayed once m_bShowViewer turns true again.
+                if (m_bShowViewer == false)
+                    continue;
 
-                    DoEventAction(evt_obj);
-                }
+                DoEventAction(evt_obj);
             }
         }
 
@@ -568,14 +571,13 @@ namespace DllInstantMan
 
                 if (FloorTypeY == 1)
                 {
-                    // The Y position multiplies StartPoint.Y, which already includes the screen's
-                    // Y origin. On a monitor whose Y is not 0 this moves further away with each
-                    // step.
-                    Win32API.MoveWindow(TempInstantViewer.Handle, StartPoint.X + (30 * FloorTypeWidth), StartPoint.Y * FloorTypeWidth, TempInstantViewer.Width, TempInstantViewer.Height, true);
+                    // Each step goes 30 px down from StartPoint.Y, which includes the screen's Y
+                    // origin.
+                    Win32API.MoveWindow(TempInstantViewer.Handle, StartPoint.X + (30 * FloorTypeWidth), StartPoint.Y + (30 * (FloorTypeWidth - 1)), TempInstantViewer.Width, TempInstantViewer.Height, true);
                 }
                 else
                 {
-                    Win32API.MoveWindow(TempInstantViewer.Handle, StartPoint.X + (30 * FloorTypeWidth) + TempInstantViewer.Width + 120, StartPoint.Y * FloorTypeWidth, TempInstantViewer.Width, TempInstantViewer.Height, true);
+                    Win32API.MoveWindow(TempInstantViewer.Handle, StartPoint.X + (30 * FloorTypeWidth) + TempInstantViewer.Width + 120, StartPoint.Y + (30 * (FloorTypeWidth - 1)), TempInstantViewer.Width, TempInstantViewer.Height, true);
                 }
 
                 ++FloorTypeWidth;
@@ -921,9 +923,7 @@ namespace DllInstantMan
                         if (InsPopupInfo.ActionCamList.Count > 0)
                         {
                             TileStatus status = arrinstantViewer[i].m_InsXScreen.GetSelectedTileStatus();
-                            // status is not null-checked here, unlike the other
-                            // GetSelectedTileStatus calls.
-                            if (status.m_CamUuid != InsPopupInfo.ActionCamList[0])
+                            if (status != null && status.m_CamUuid != InsPopupInfo.ActionCamList[0])
                             {
                                 arrinstantViewer[i].MediaClose();
                                 arrinstantViewer[i].InitTimeLineCtrl();
@@ -1005,9 +1005,9 @@ namespace DllInstantMan
                                                 }
                                                 // After taking authority for the new camera, the
                                                 // authority for the previous playback camera is
-                                                // released. The previous camera is the same one when
-                                                // the camera did not change.
-                                                nRet = arrinstantViewer[i].Request_Authority(new DeleRequest(this.Request), PlayBackDevice_Uid, preCameraUid, false);
+                                                // released, unless it is the camera just taken.
+                                                if (bPreBackBackup && preCameraUid != InsPopupInfo.ActionCamList[0])
+                                                    nRet = arrinstantViewer[i].Request_Authority(new DeleRequest(this.Request), PlayBackDevice_Uid, preCameraUid, false);
                                             }
                                         }
                                     }
@@ -2215,8 +2215,7 @@ namespace DllInstantMan
             
             InstantLanguage.KeyWordList = StrKeyWord;
 
-            // m_dicConfirmTypeItem is dereferenced without the null check used just above.
-            if (m_DataCenter.SysInfo != null && m_DataCenter.SysInfo.m_dicConfirmTypeItem.Count != 0)
+            if (m_DataCenter.SysInfo != null && m_DataCenter.SysInfo.m_dicConfirmTypeItem != null && m_DataCenter.SysInfo.m_dicConfirmTypeItem.Count != 0)
             {
                 bConfrimMenuItem = true;
             }

@@ -36,6 +36,20 @@ namespace Tests
         }
 
         [Fact]
+        public void Job01_LoginWithoutConfirmTypesTakesTheDefaultKeywords()
+        {
+            using (Session s = new Session(null))
+            {
+                DataCenter.GetInstance().SysInfo.m_dicConfirmTypeItem = null;
+                s.Line("login admin 1234");
+                Assert.True(Session.WaitFor(() => Ui.Run(() => s.Man.InstantLanguage.strTitle != "")));
+                Assert.Equal(3, s.Man.InstantLanguage.KeyWordList.Count);
+                s.Line("action DOOR-1 CAMERA CAM-LOBBY");
+                s.WaitViewers(1);
+            }
+        }
+
+        [Fact]
         public void Job02_ActionPopsLiveViewerAndPresetReaimsIt()
         {
             using (Session s = new Session())
@@ -73,6 +87,39 @@ namespace Tests
                 Assert.True(Session.WaitFor(() => IsLive(v, "CAM-GATE")));
                 Assert.False(v.m_CurInsPopUpInfo.bPlayBack);
                 Assert.Equal(0, s.Site.Count("request CMS_REQ_POLICY"));
+            }
+        }
+
+        [Fact]
+        public void Job02_ActionsArrivingWhileViewersPopLeaveTheUiFree()
+        {
+            using (Session s = new Session())
+            {
+                string[] sources = { "DOOR-1", "CAM-PANO", "CAM-GATE", "RELAY-1", "HA-1", "CAM-STORE" };
+                for (int i = 0; i < 24; i++)
+                {
+                    s.Line("action " + sources[i % sources.Length] + " CAMERA CAM-LOBBY");
+                    Thread.Sleep(40);
+                }
+                Assert.True(s.Man.BeginInvoke(new Action(() => { })).AsyncWaitHandle.WaitOne(5000)); // no deadlock with the worker
+                s.WaitViewers(4);
+            }
+        }
+
+        [Fact]
+        public void Job02_TheOldestLiveViewerKeepsTheAuthorityItTakesForPlayback()
+        {
+            using (Session s = new Session())
+            {
+                s.Line("system m_nInstantViewerCount=1 m_nNewEventDiscardTime=1");
+                s.Line("action CAM-LOBBY CAMERA CAM-GATE");
+                InstantViewer v = s.WaitViewers(1)[0];
+                Assert.True(Session.WaitFor(() => IsLive(v, "CAM-GATE")));
+                Thread.Sleep(1200);
+                s.Line("action CAM-GATE CAMERA_NPLAYBACK CAM-GATE");
+                Assert.True(Session.WaitFor(() => IsPlayBack(v, "CAM-GATE")));
+                Assert.Equal(1, s.Site.Count("request CMS_REQ_POLICY/CMS_REQ_STREAM_AUTHORITY_PLAYBACK_S"));
+                Assert.Equal(0, s.Site.Count("request CMS_REQ_POLICY/CMS_REQ_STREAM_AUTHORITY_PLAYBACK_E"));
             }
         }
 
