@@ -2246,9 +2246,11 @@ namespace DllInstantMan
                     m_LogQueue = new Queue();
 
                 // Thread Start
+                // A new worker thread is started on each login; a worker still running from a
+                // login without a logout between them is stopped first.
+                LogThreadStop();
                 m_bExit = false;
                 m_WorkerThread = null;
-                // A new worker thread is started on each login; Evt_Logout stops the previous one.
                 m_WorkerThread = new Thread(InstantViewerPopupThread);
                 m_WorkerThread.Start();
                 m_nStatus = CommonLib.SERVICE_STATUS.SRV_STATUS_START;
@@ -2358,7 +2360,7 @@ namespace DllInstantMan
             }
 
             // 현재 타임존의 DST 를 체크한다
-            CommonLib.Channels.Recorder tmp_DeivceInfo = Search_DeviceInfo(log.Uuid);
+            CommonLib.Channels.Recorder tmp_DeivceInfo = Search_DeviceInfo(log.Uuid) ?? m_DataCenter.GetChannel(log.Uuid) as CommonLib.Channels.Recorder;
             // With a recorder that has a time zone, the converted time and its DST flag are used.
             // With no recorder, the PC occurrence time is used. A recorder without a time zone
             // keeps the local conversion.
@@ -2404,7 +2406,7 @@ namespace DllInstantMan
             }
 
             // 현재 타임존의 DST 를 체크한다
-            CommonLib.Channels.Recorder tmp_DeivceInfo = Search_DeviceInfo(log.Uuid);
+            CommonLib.Channels.Recorder tmp_DeivceInfo = Search_DeviceInfo(log.Uuid) ?? m_DataCenter.GetChannel(log.Uuid) as CommonLib.Channels.Recorder;
             if (tmp_DeivceInfo != null)
             {
                 if (tmp_DeivceInfo.m_TimeZone != null)
@@ -3402,6 +3404,8 @@ namespace DllInstantMan
             catch (Exception ex)
             {
                 Trace.WriteLine(string.Format(" [Event Viewer Error Loading XML Data] : {0}", ex.Message));
+                // No report is made from the previous document.
+                throw;
             }
         }
 
