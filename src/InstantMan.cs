@@ -34,7 +34,7 @@ namespace DllInstantMan
 
         public delegate void DeleShowByLog(Log log, Guid nCamID, bool bPlayBack, bool bContext, EventActionTable EvtTable);
         public delegate void DelePopupInstantViewer();
-        public delegate void WaringMessagePopUp(string LocText, string _time);
+        public delegate void WarningMessagePopUp(string LocText, string _time);
         private delegate void TimerEventFiredDelegate();
 
         public System.Threading.Timer RemoveDataTimer;
@@ -45,7 +45,7 @@ namespace DllInstantMan
         private int m_nCurrentViewerCount = 0;
         private CommonLib.IManager.DeleRequest Del_Request;
         private Dictionary<uint, bool> m_dicXScreenID = new Dictionary<uint, bool>();
-        private Dictionary<uint, ViewerInfo> m_OrderInstantViewr = new Dictionary<uint, ViewerInfo>();
+        private Dictionary<uint, ViewerInfo> m_OrderInstantViewer = new Dictionary<uint, ViewerInfo>();
         private int m_order = 0;
         private List<string> StrKeyWord = new List<string>();    
         private ReportForm m_ReportForm;
@@ -59,7 +59,7 @@ namespace DllInstantMan
         private CommonLib.DATE_FORMAT_TYPE m_nDateFormat = CommonLib.DATE_FORMAT_TYPE.DATE_YMD;
         private CommonLib.TIME_FORMAT_TYPE m_nTimeFormat = CommonLib.TIME_FORMAT_TYPE.TIME_24HR;
         private List<InstantViewer> ViewerOrderList = new List<InstantViewer>();
-        private Dictionary<Guid, Camera> AlaramInfo = new Dictionary<Guid, Camera>();
+        private Dictionary<Guid, Camera> AlarmInfo = new Dictionary<Guid, Camera>();
         private Point LastLocation = new Point(0, 0);
         public int m_nViewCameraNameOfDevice = 0; // default
 
@@ -71,7 +71,7 @@ namespace DllInstantMan
 
         private DataCenter m_DataCenter;
         private int timegap = 0;
-        public List<uint> m_ListAlaramCam = new List<uint>();
+        public List<uint> m_ListAlarmCam = new List<uint>();
         public List<string> m_LinkedCamList = new List<string>();
         public InstantViewerLanguage InstantLanguage = new InstantViewerLanguage();
         private Point StartPoint = new Point(30, 30);
@@ -91,15 +91,15 @@ namespace DllInstantMan
         private int IncreaseWidth;
         private int FloorTypeWidth = 1;
         private int FloorTypeY = 1;
-        private bool bConfrimMenuItem = false;
-        private Rectangle MaunualInstantPopupRect = new Rectangle();
-        private Rectangle MaunalPlayerPopupRect = new Rectangle();
-        private static object m_oderLocker = new object(); // 순서 변경시 Lock 용도
+        private bool bConfirmMenuItem = false;
+        private Rectangle ManualInstantPopupRect = new Rectangle();
+        private Rectangle ManualPlayerPopupRect = new Rectangle();
+        private static object m_orderLocker = new object(); // 순서 변경시 Lock 용도
         private static object m_updateLocker = new object(); // 업데이트  용도
         private static object m_closeLocker = new object(); // 닫기 용도
         private Size m_SizeInstantPlayer = new Size();
         private Size m_SizeInstantViewer = new Size();
-        private Dictionary<Guid, List<Guid>> m_dicAuthoritedDevcie = new Dictionary<Guid, List<Guid>>(); // 인스턴트 플레이어에서 권한 요청중인 장비 목록 
+        private Dictionary<Guid, List<Guid>> m_dicAuthorizedDevice = new Dictionary<Guid, List<Guid>>(); // 인스턴트 플레이어에서 권한 요청중인 장비 목록 
         private string m_strPassword = "";
 
         public InstantMan()
@@ -340,7 +340,7 @@ namespace DllInstantMan
         {
             try
             {
-                lock (m_oderLocker)
+                lock (m_orderLocker)
                 {
                     // The test is <=, so m_order can reach m_nMaxViewerCount + 1. Once it is past
                     // that, a viewer is neither numbered nor added to ViewerOrderList.
@@ -399,7 +399,7 @@ namespace DllInstantMan
                         ViewerOrderList[i].Order = ViewerOrderList[i].Order - 1;
                     }
                 }
-                lock (m_oderLocker)
+                lock (m_orderLocker)
                 {
                     --m_order;
                 }
@@ -466,7 +466,7 @@ namespace DllInstantMan
                 m_nMaxViewerCount = _UpdateMaxcount;
             }
         }
-        public void SetInstantViewerLocaion(ref InstantViewer TempInstantViewer, bool bAuto)
+        public void SetInstantViewerLocation(ref InstantViewer TempInstantViewer, bool bAuto)
         {
 
             int type = 0;
@@ -698,7 +698,7 @@ namespace DllInstantMan
                 TempInstantViewer.CurrentCamId = Guid.Empty;
             }
             TempInstantViewer.StartTime = System.DateTime.Now;
-            SetInstantViewerLocaion(ref TempInstantViewer, InsPopupInfo.bAuto);
+            SetInstantViewerLocation(ref TempInstantViewer, InsPopupInfo.bAuto);
             TempInstantViewer.Show(InsPopupInfo, false);
             // 초기 사이징 적용
             TempInstantViewer.SetInitSize(m_SizeInstantViewer);
@@ -771,7 +771,7 @@ namespace DllInstantMan
         public void ExceedPlay(InstantViewerPopupInfo InsPopupInfo, bool bUseTimer)
         {
             Guid eventid = InsPopupInfo.log.Uuid;
-            bool play_cameratUicd = false; // flag to play other Camera uid
+            bool bPlayCamera = false; // flag to play other Camera uid
             DateTime mytime = System.DateTime.Now;
             InstantViewer[] arrinstantViewer = null;
             lock (ViewerOrderList)
@@ -816,7 +816,7 @@ namespace DllInstantMan
                         // 기존에 활성화중인 거랑 같은 이벤트라면
                         if (!bUseTimer)//타이머를 사용하지 않는 경우
                         {
-                            play_cameratUicd = true;
+                            bPlayCamera = true;
                         }
                         else
                         {
@@ -825,29 +825,29 @@ namespace DllInstantMan
                             // within 10 s of StartTime is ignored; after that the viewer replays.
                             if (TimeCompare.AddTicks(timegap * System.TimeSpan.TicksPerSecond) <= mytime)//같은 이벤트일때 대기시간이 넘은 경우...
                             {
-                                play_cameratUicd = true;
+                                bPlayCamera = true;
                             }
                             else
                             {
-                                play_cameratUicd = false;
+                                bPlayCamera = false;
                             }
                         }
-                        if (play_cameratUicd)
+                        if (bPlayCamera)
                         {
                             // 인스턴트 뷰어에서 마우스가 위에 있을 경우 해당 장비에 대한 Play는 하지 않음.
                             if (!CheckSelectedViewer())
                             {
-                                bool bPlayBackComPare = false;
+                                bool bPlayBackCompare = false;
                                 if (arrinstantViewer[i].m_CurInsPopUpInfo.bPlayBack != InsPopupInfo.bPlayBack)
                                 {
-                                    bPlayBackComPare = true;
+                                    bPlayBackCompare = true;
                                 }
                                 arrinstantViewer[i].Activate(InsPopupInfo, true);
                                 // 뷰어의 현재 타일에 영상이 Open 되어 있지 않을 경우 Open 한다.
                                 TileStatus status = arrinstantViewer[i].m_InsXScreen.GetSelectedTileStatus();
                                 // Because && binds before ||, a playback/live mode change forces a
                                 // reopen even when status is null.
-                                if (status != null && status.m_bMediaOpen == false || bPlayBackComPare)
+                                if (status != null && status.m_bMediaOpen == false || bPlayBackCompare)
                                 {
                                         if (InsPopupInfo.ActionCamList.Count != 0)
                                         {
@@ -887,7 +887,7 @@ namespace DllInstantMan
                             {
                                 arrinstantViewer[i].SetEventInformation(InsPopupInfo);
                             }
-                            play_cameratUicd = false;
+                            bPlayCamera = false;
                         }
 
                         return;
@@ -902,20 +902,20 @@ namespace DllInstantMan
                     {
                         if (!bUseTimer)//타이머를 사용하지 않는 경우
                         {
-                            play_cameratUicd = true;
+                            bPlayCamera = true;
                         }
                         else
                         {
                             if (arrinstantViewer[i].StartTime.AddTicks(timegap * System.TimeSpan.TicksPerSecond) <= mytime)
                             {
-                                play_cameratUicd = true;
+                                bPlayCamera = true;
                             }
                             else
                             {
-                                play_cameratUicd = false;
+                                bPlayCamera = false;
                             }
                         }
-                        if (!play_cameratUicd)
+                        if (!bPlayCamera)
                         {
                             break;
                         }
@@ -947,11 +947,11 @@ namespace DllInstantMan
                             }
 
 
-                            bool bPreBackBackup = false;
+                            bool bPrePlayBack = false;
 
                             if (arrinstantViewer[i].m_CurInsPopUpInfo.bPlayBack)
                             {
-                                bPreBackBackup = true;
+                                bPrePlayBack = true;
                             }
 
                             if (bUseTimer && m_DataCenter.SysInfo.m_nInstantDiscardDuration != 0)
@@ -978,7 +978,7 @@ namespace DllInstantMan
                                         bool bAuthority = (CurrentUserCap & USER_CAP.CAP_BACKUP) == USER_CAP.CAP_BACKUP;
                                         if (!InsPopupInfo.bPlayBack)
                                         {
-                                            if (bPreBackBackup)
+                                            if (bPrePlayBack)
                                             {
                                                 arrinstantViewer[i].Request_Authority(new DeleRequest(this.Request), PlayBackDevice_Uid, preCameraUid, false);
                                             }
@@ -1006,7 +1006,7 @@ namespace DllInstantMan
                                                 // After taking authority for the new camera, the
                                                 // authority for the previous playback camera is
                                                 // released, unless it is the camera just taken.
-                                                if (bPreBackBackup && preCameraUid != InsPopupInfo.ActionCamList[0])
+                                                if (bPrePlayBack && preCameraUid != InsPopupInfo.ActionCamList[0])
                                                     nRet = arrinstantViewer[i].Request_Authority(new DeleRequest(this.Request), PlayBackDevice_Uid, preCameraUid, false);
                                             }
                                         }
@@ -1225,7 +1225,7 @@ namespace DllInstantMan
                 m_bViewerBeforeClosed = true;
                 // This handler receives a CloseInfo as sender, not the viewer itself. Its slot id
                 // is freed here before the order is compacted.
-                m_dicXScreenID[((CloseInfo)sender).xsreenid] = false;
+                m_dicXScreenID[((CloseInfo)sender).xscreenid] = false;
                 int _order = ((CloseInfo)sender).order;
                 this.UpdateOrder(_order);
                 m_nCurrentViewerCount--;
@@ -1240,24 +1240,24 @@ namespace DllInstantMan
                 //만약 뷰어창에 하나라도 떠있으면 PlayBack은 제외 한다.
                 {
                     Guid Uid = GetParentUID(((CloseInfo)sender).nUID);
-                    lock (m_dicAuthoritedDevcie)
+                    lock (m_dicAuthorizedDevice)
                     {
                         // Playback authority for a device is released only when its last viewer
                         // closes. The key is the camera's device and nUID, the camera, is removed
                         // from its list.
-                        if (((CloseInfo)sender).bPlayBack && m_dicAuthoritedDevcie.ContainsKey(Uid))
+                        if (((CloseInfo)sender).bPlayBack && m_dicAuthorizedDevice.ContainsKey(Uid))
                         {
-                            if (m_dicAuthoritedDevcie.Count != 0)
+                            if (m_dicAuthorizedDevice.Count != 0)
                             {
-                                List<Guid> lstDeviceUid = m_dicAuthoritedDevcie[Uid];
+                                List<Guid> lstDeviceUid = m_dicAuthorizedDevice[Uid];
                                 if (lstDeviceUid.Contains(((CloseInfo)sender).nUID))
                                 {
                                     lstDeviceUid.Remove(((CloseInfo)sender).nUID);
                                 }
-                                m_dicAuthoritedDevcie.Remove(Uid);
+                                m_dicAuthorizedDevice.Remove(Uid);
                                 if (lstDeviceUid.Count != 0)
                                 {
-                                    m_dicAuthoritedDevcie[Uid] = lstDeviceUid;
+                                    m_dicAuthorizedDevice[Uid] = lstDeviceUid;
                                 }
                                 
                                 //해당 장비에 대한 다른 휄오픈  마지막 뷰어에 대해서만 백업권한 풀어준다.
@@ -1281,14 +1281,14 @@ namespace DllInstantMan
                     FloorTypeY = 1;
 
                     // 인스턴트뷰어가 모두 닫힘.
-                    lock (m_dicAuthoritedDevcie)
+                    lock (m_dicAuthorizedDevice)
                     {
                         // The release requests run on a snapshot, because Request removes entries
-                        // from m_dicAuthoritedDevcie while this loop runs.
+                        // from m_dicAuthorizedDevice while this loop runs.
                         Dictionary<Guid, List<Guid>> dicTmp = new Dictionary<Guid, List<Guid>>();
-                        if (m_dicAuthoritedDevcie.Count != 0)
+                        if (m_dicAuthorizedDevice.Count != 0)
                         {
-                            foreach(KeyValuePair<Guid, List<Guid>> kvp in m_dicAuthoritedDevcie)
+                            foreach(KeyValuePair<Guid, List<Guid>> kvp in m_dicAuthorizedDevice)
                             {
                                 List<Guid> lstDeviceUid = kvp.Value;
                                 dicTmp[kvp.Key] = lstDeviceUid;
@@ -1315,10 +1315,10 @@ namespace DllInstantMan
             RequestObj ReqObj = new RequestObj();
             ReqObj.m_nNodeUuid = nCamUID;
             ReqObj.m_nCommand = REQ_TYPE.CMS_REQ_POLICY;
-            SearchAuthority Object = new SearchAuthority();
-            Object.Uuid = Device_UID;
-            Object.m_nStreamType = STREAM_TYPE.BACKUP_STREAM;
-            ReqObj.m_lstData.Add(Object);
+            SearchAuthority searchAuthority = new SearchAuthority();
+            searchAuthority.Uuid = Device_UID;
+            searchAuthority.m_nStreamType = STREAM_TYPE.BACKUP_STREAM;
+            ReqObj.m_lstData.Add(searchAuthority);
 
             if (get_authority)
             {
@@ -1345,8 +1345,8 @@ namespace DllInstantMan
                         Guid uid = ReqObj.m_nNodeUuid;
                         if (ReqObj.m_nSubCommand == SUB_REQ_TYPE.CMS_REQ_STREAM_AUTHORITY_PLAYBACK_S)
                         {
-                            SearchAuthority reqObj = ReqObj.m_lstData[0] as SearchAuthority;
-                            if (reqObj == null)
+                            SearchAuthority authority = ReqObj.m_lstData[0] as SearchAuthority;
+                            if (authority == null)
                             {
                                 return 0;
                             }
@@ -1354,43 +1354,43 @@ namespace DllInstantMan
                             // authority, the camera is only added to its list and -1 is returned
                             // without a server request. Callers treat -1 as "search the calendar
                             // now".
-                            lock (m_dicAuthoritedDevcie)
+                            lock (m_dicAuthorizedDevice)
                             {
-                                if (m_dicAuthoritedDevcie.ContainsKey(reqObj.Uuid))
+                                if (m_dicAuthorizedDevice.ContainsKey(authority.Uuid))
                                 {
-                                    List<Guid> lstTmp = m_dicAuthoritedDevcie[reqObj.Uuid];
+                                    List<Guid> lstTmp = m_dicAuthorizedDevice[authority.Uuid];
                                     if (!lstTmp.Contains(uid))
                                         lstTmp.Add(uid);
-                                    m_dicAuthoritedDevcie.Remove(reqObj.Uuid);
-                                    m_dicAuthoritedDevcie[reqObj.Uuid] = lstTmp;
+                                    m_dicAuthorizedDevice.Remove(authority.Uuid);
+                                    m_dicAuthorizedDevice[authority.Uuid] = lstTmp;
                                     return -1;
                                 }
                             }
                         }
                         else
                         {
-                            SearchAuthority reqObj = ReqObj.m_lstData[0] as SearchAuthority;
-                            if (reqObj == null)
+                            SearchAuthority authority = ReqObj.m_lstData[0] as SearchAuthority;
+                            if (authority == null)
                             {
                                 return 0;
                             }
 
-                            lock (m_dicAuthoritedDevcie)
+                            lock (m_dicAuthorizedDevice)
                             {
                                 // On release, the server is contacted only when the last camera
                                 // for the device leaves; while others remain, -1 is returned and
                                 // authority stays held.
-                                if (m_dicAuthoritedDevcie.ContainsKey(reqObj.Uuid))
+                                if (m_dicAuthorizedDevice.ContainsKey(authority.Uuid))
                                 {
-                                    List<Guid> lstTmp = m_dicAuthoritedDevcie[reqObj.Uuid];
+                                    List<Guid> lstTmp = m_dicAuthorizedDevice[authority.Uuid];
                                     if (lstTmp.Contains(uid))
                                         lstTmp.Remove(uid);
 
-                                    m_dicAuthoritedDevcie.Remove(reqObj.Uuid);
+                                    m_dicAuthorizedDevice.Remove(authority.Uuid);
 
                                     if (lstTmp.Count != 0)
                                     {
-                                        m_dicAuthoritedDevcie[reqObj.Uuid] = lstTmp;
+                                        m_dicAuthorizedDevice[authority.Uuid] = lstTmp;
                                         return -1;
                                     }
                                 }
@@ -1677,12 +1677,12 @@ namespace DllInstantMan
                         for (int j = 0; j < epos.m_lstCameraGuid.Count; j++)
                         {
                             bool bUsePolicy = false;
-                            List<BaseConfig> siteConfigList1 = m_DataCenter.GetConfigList(CONFIGURATION_TYPE.SITE);
-                            if (siteConfigList1 == null || siteConfigList1.Count == 0)
+                            List<BaseConfig> siteConfigList = m_DataCenter.GetConfigList(CONFIGURATION_TYPE.SITE);
+                            if (siteConfigList == null || siteConfigList.Count == 0)
                             {
                                 return;
                             }
-                            SiteTable sitetable = m_DataCenter.GetSiteTable(siteConfigList1[0].Uuid);
+                            SiteTable sitetable = m_DataCenter.GetSiteTable(siteConfigList[0].Uuid);
                             List<SiteTable.ChannelNode> nodes = sitetable.List;
                             CommonLib.Channels.Camera channel = m_DataCenter.GetChannel(epos.m_lstCameraGuid[j]) as CommonLib.Channels.Camera;
                             // Only cameras without CAP_AUDIO are linked for Epos events.
@@ -1868,20 +1868,20 @@ namespace DllInstantMan
                                             // will play.
                                             if (EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_nCamGUID == lstGuid[0])
                                             {
-                                                InsPopInfo.imvPrest.nCamUID = EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_nCamGUID;
-                                                InsPopInfo.imvPrest.fPan = (float)EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_PresetInfo.m_nPan;
-                                                InsPopInfo.imvPrest.fTilt = (float)EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_PresetInfo.m_nTilt;
-                                                InsPopInfo.imvPrest.fZoom = (float)EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_PresetInfo.m_nZoom;
-                                                InsPopInfo.imvPrest.bImmerVison = true;
+                                                InsPopInfo.imvPreset.nCamUID = EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_nCamGUID;
+                                                InsPopInfo.imvPreset.fPan = (float)EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_PresetInfo.m_nPan;
+                                                InsPopInfo.imvPreset.fTilt = (float)EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_PresetInfo.m_nTilt;
+                                                InsPopInfo.imvPreset.fZoom = (float)EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_PresetInfo.m_nZoom;
+                                                InsPopInfo.imvPreset.bImmerVison = true;
                                             }
                                         }
                                         else if (cam != null && cam.ChannelSubType == CommonLib.Channels.CHANNEL_SUB_TYPE.CHN_SUB_FISHEYE && EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_nCamGUID == lstGuid[0])
                                         {
-                                            InsPopInfo.imvPrest.nCamUID = EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_nCamGUID;
-                                            InsPopInfo.imvPrest.fPan = (float)EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_PresetInfo.m_nPan;
-                                            InsPopInfo.imvPrest.fTilt = (float)EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_PresetInfo.m_nTilt;
-                                            InsPopInfo.imvPrest.fZoom = (float)EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_PresetInfo.m_nZoom;
-                                            InsPopInfo.imvPrest.bFishEye = true;
+                                            InsPopInfo.imvPreset.nCamUID = EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_nCamGUID;
+                                            InsPopInfo.imvPreset.fPan = (float)EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_PresetInfo.m_nPan;
+                                            InsPopInfo.imvPreset.fTilt = (float)EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_PresetInfo.m_nTilt;
+                                            InsPopInfo.imvPreset.fZoom = (float)EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_PresetInfo.m_nZoom;
+                                            InsPopInfo.imvPreset.bFishEye = true;
                                         }
                                     }
                                 }
@@ -1971,11 +1971,11 @@ namespace DllInstantMan
                                         {
                                             if (EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_nCamGUID == arrinstantViewer[i].CurrentCamId)
                                             {
-                                                InsPopInfo.imvPrest.nCamUID = EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_nCamGUID;
-                                                InsPopInfo.imvPrest.fPan = (float)EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_PresetInfo.m_nPan;
-                                                InsPopInfo.imvPrest.fTilt = (float)EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_PresetInfo.m_nTilt;
-                                                InsPopInfo.imvPrest.fZoom = (float)EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_PresetInfo.m_nZoom;
-                                                InsPopInfo.imvPrest.bImmerVison = true;
+                                                InsPopInfo.imvPreset.nCamUID = EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_nCamGUID;
+                                                InsPopInfo.imvPreset.fPan = (float)EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_PresetInfo.m_nPan;
+                                                InsPopInfo.imvPreset.fTilt = (float)EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_PresetInfo.m_nTilt;
+                                                InsPopInfo.imvPreset.fZoom = (float)EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_PresetInfo.m_nZoom;
+                                                InsPopInfo.imvPreset.bImmerVison = true;
                                                 InsPopInfo.log = EvtActInfo.m_MetaInfo.m_Log;
                                                 arrinstantViewer[i].m_CurInsPopUpInfo = InsPopInfo;
                                                 arrinstantViewer[i].SetIMVPreset();
@@ -1983,11 +1983,11 @@ namespace DllInstantMan
                                         }
                                         else if(cam != null && cam.ChannelSubType == CommonLib.Channels.CHANNEL_SUB_TYPE.CHN_SUB_FISHEYE)
                                         {
-                                            InsPopInfo.imvPrest.nCamUID = EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_nCamGUID;
-                                            InsPopInfo.imvPrest.fPan = (float)EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_PresetInfo.m_nPan;
-                                            InsPopInfo.imvPrest.fTilt = (float)EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_PresetInfo.m_nTilt;
-                                            InsPopInfo.imvPrest.fZoom = (float)EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_PresetInfo.m_nZoom;
-                                            InsPopInfo.imvPrest.bFishEye = true;
+                                            InsPopInfo.imvPreset.nCamUID = EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_nCamGUID;
+                                            InsPopInfo.imvPreset.fPan = (float)EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_PresetInfo.m_nPan;
+                                            InsPopInfo.imvPreset.fTilt = (float)EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_PresetInfo.m_nTilt;
+                                            InsPopInfo.imvPreset.fZoom = (float)EvtActInfo.m_MetaInfo.m_lstImmvPresetInfo[j].m_PresetInfo.m_nZoom;
+                                            InsPopInfo.imvPreset.bFishEye = true;
                                             InsPopInfo.log = EvtActInfo.m_MetaInfo.m_Log;
                                             arrinstantViewer[i].m_CurInsPopUpInfo = InsPopInfo;
                                             arrinstantViewer[i].SetFishEyePreset();
@@ -2191,10 +2191,10 @@ namespace DllInstantMan
                 }
                 else if (EvtObj.m_lstData[i].GetType() == typeof(User))
                 {
-                    User User = EvtObj.m_lstData[i] as User;
-                    if(User != null)
+                    User user = EvtObj.m_lstData[i] as User;
+                    if(user != null)
                     {
-                        m_strPassword = User.m_strPassword;
+                        m_strPassword = user.m_strPassword;
                     }
                 }
             }
@@ -2217,7 +2217,7 @@ namespace DllInstantMan
 
             if (m_DataCenter.SysInfo != null && m_DataCenter.SysInfo.m_dicConfirmTypeItem != null && m_DataCenter.SysInfo.m_dicConfirmTypeItem.Count != 0)
             {
-                bConfrimMenuItem = true;
+                bConfirmMenuItem = true;
             }
             if (StrKeyWord.Count == 0)
             {
@@ -2225,10 +2225,10 @@ namespace DllInstantMan
             }
             {
 
-                RequestObj Request = new RequestObj();
-                Request.m_nCommand = (REQ_TYPE.CMS_REQ_GET_OBJECT);
-                Request.m_nSubCommand = (SUB_REQ_TYPE.CMS_REQ_SYSTEM);
-                this.Request(ref Request);
+                RequestObj req = new RequestObj();
+                req.m_nCommand = (REQ_TYPE.CMS_REQ_GET_OBJECT);
+                req.m_nSubCommand = (SUB_REQ_TYPE.CMS_REQ_SYSTEM);
+                this.Request(ref req);
 
                 // 최대 Viewer Count 만큼  Id Dic을 초기화 함.
                 this.InitializeManager();
@@ -2360,16 +2360,16 @@ namespace DllInstantMan
             }
 
             // 현재 타임존의 DST 를 체크한다
-            CommonLib.Channels.Recorder tmp_DeivceInfo = Search_DeviceInfo(log.Uuid) ?? m_DataCenter.GetChannel(log.Uuid) as CommonLib.Channels.Recorder;
+            CommonLib.Channels.Recorder tmp_DeviceInfo = Search_DeviceInfo(log.Uuid) ?? m_DataCenter.GetChannel(log.Uuid) as CommonLib.Channels.Recorder;
             // With a recorder that has a time zone, the converted time and its DST flag are used.
             // With no recorder, the PC occurrence time is used. A recorder without a time zone
             // keeps the local conversion.
-            if (tmp_DeivceInfo != null)
+            if (tmp_DeviceInfo != null)
             {
-                if (tmp_DeivceInfo.m_TimeZone != null)
+                if (tmp_DeviceInfo.m_TimeZone != null)
                 {
                     time = new SYSTEM_TIME(ntime.Year, ntime.Month, ntime.Day, ntime.Hour, ntime.Minute, ntime.Second, 0);
-                    time.bDST = tmp_DeivceInfo.m_TimeZone.IsDaylightSavingTime(ntime) ? (Byte)1 : (Byte)0;
+                    time.bDST = tmp_DeviceInfo.m_TimeZone.IsDaylightSavingTime(ntime) ? (Byte)1 : (Byte)0;
                 }
             }
             else
@@ -2406,13 +2406,13 @@ namespace DllInstantMan
             }
 
             // 현재 타임존의 DST 를 체크한다
-            CommonLib.Channels.Recorder tmp_DeivceInfo = Search_DeviceInfo(log.Uuid) ?? m_DataCenter.GetChannel(log.Uuid) as CommonLib.Channels.Recorder;
-            if (tmp_DeivceInfo != null)
+            CommonLib.Channels.Recorder tmp_DeviceInfo = Search_DeviceInfo(log.Uuid) ?? m_DataCenter.GetChannel(log.Uuid) as CommonLib.Channels.Recorder;
+            if (tmp_DeviceInfo != null)
             {
-                if (tmp_DeivceInfo.m_TimeZone != null)
+                if (tmp_DeviceInfo.m_TimeZone != null)
                 {
                     time = new SYSTEM_TIME(ntime.Year, ntime.Month, ntime.Day, ntime.Hour, ntime.Minute, ntime.Second, 0);
-                    time.bDST = tmp_DeivceInfo.m_TimeZone.IsDaylightSavingTime(ntime) ? (Byte)1 : (Byte)0;
+                    time.bDST = tmp_DeviceInfo.m_TimeZone.IsDaylightSavingTime(ntime) ? (Byte)1 : (Byte)0;
                 }
             }
             else
@@ -2433,7 +2433,7 @@ namespace DllInstantMan
                     EventLogTagObj logtag = EvtObj.m_lstData[0] as EventLogTagObj;
                     if (logtag != null)
                     {
-                        MaunalPlayerPopupRect = logtag.MonitorRect;    
+                        ManualPlayerPopupRect = logtag.MonitorRect;    
 
                         Log newLog = new Log();
                         newLog = MakeLog(EvtObj);
@@ -2461,7 +2461,7 @@ namespace DllInstantMan
                     logtag = EvtObj.m_lstData[0] as EventLogTagObj;
                     if(logtag != null)
                     {
-                        MaunalPlayerPopupRect = logtag.MonitorRect;
+                        ManualPlayerPopupRect = logtag.MonitorRect;
                     }
                 }
                 RequestObj req = new RequestObj();
@@ -2561,7 +2561,7 @@ namespace DllInstantMan
         {
             if (EvtObj.m_nSubCommand == SUB_EVENT_TYPE.CMS_EVENT_SYSTEM)
             {
-                if (!bConfrimMenuItem)
+                if (!bConfirmMenuItem)
                 {
                     SetKeyWordLangText();
                 }
@@ -2827,7 +2827,7 @@ namespace DllInstantMan
             }
             return 0;
         }
-        public int UILockInstantViewer(bool IsUiLock)
+        public int UILockInstantViewer(bool bEnable)
         {
             InstantViewer[] arrinstantViewer = null;
 
@@ -2843,7 +2843,7 @@ namespace DllInstantMan
             {
                 for (int i = 0; i < arrinstantViewer.Length; i++)
                 {
-                    arrinstantViewer[i].Enabled = IsUiLock;
+                    arrinstantViewer[i].Enabled = bEnable;
                 }
             }
             return 0;
@@ -2913,7 +2913,7 @@ namespace DllInstantMan
             InstantLanguage.strlbType = CommonLanguage.GetText("IDS_CMS_ALARMSTATUS_MESSAGE");
             InstantLanguage.strlbConfirm = CommonLanguage.GetText("IDS_CMS_STATUSACTION_MESSAGE");
             InstantLanguage.strbtConfirm = CommonLanguage.GetText("IDS_CMS_EVENT_CONFRIM");
-            InstantLanguage.strNowPecent = CommonLanguage.GetText("IDS_CMS_SCRREN_NOWPECENT");
+            InstantLanguage.strNowPercent = CommonLanguage.GetText("IDS_CMS_SCRREN_NOWPECENT");
             InstantLanguage.strZoomIn = CommonLanguage.GetText("IDS_CMS_SCREEN_ZOOMIN");
             InstantLanguage.strZoomOut = CommonLanguage.GetText("IDS_CMS_SCREEN_ZOOMOUT");
             InstantLanguage.strOriginalSize = CommonLanguage.GetText("IDS_CMS_SCREEN_ORIGINALSIZE");
@@ -2931,7 +2931,7 @@ namespace DllInstantMan
             InstantLanguage.strDisAppearing = CommonLanguage.GetText("IDS_CMS_DISAPPEARING");
             InstantLanguage.strSceneChange = CommonLanguage.GetText("IDS_CMS_SCENE_CHANGE");
             InstantLanguage.strTracking = CommonLanguage.GetText("IDS_CMS_TRACKING");
-            InstantLanguage.strFaceDectect = CommonLanguage.GetText("IDS_CMS_FACE_DETECTING");
+            InstantLanguage.strFaceDetect = CommonLanguage.GetText("IDS_CMS_FACE_DETECTING");
             InstantLanguage.strIllegalParking = CommonLanguage.GetText("IDS_CMS_EVENT_ILLEGAL_PARKING");
             InstantLanguage.strCrowding = CommonLanguage.GetText("IDS_CMS_EVENT_CROWDING");
             InstantLanguage.strWrongWay = CommonLanguage.GetText("IDS_CMS_EVENT_WRONGWAY");
@@ -2952,7 +2952,7 @@ namespace DllInstantMan
             InstantLanguage.strConfirmed = CommonLanguage.GetText("IDS_CMS_EVENT_CONFIRMED");
             InstantLanguage.strLog = CommonLanguage.GetText("IDS_CMS_LOG");
             InstantLanguage.strNew = CommonLanguage.GetText("IDS_CMS_NEW");
-            InstantLanguage.strIvDtect = CommonLanguage.GetText("IDS_CMS_IV");
+            InstantLanguage.strIvDetect = CommonLanguage.GetText("IDS_CMS_IV");
             InstantLanguage.strAudioDetection = CommonLanguage.GetText("IDS_CMS_AUDIO_DETECT");
 
             InstantLanguage.strDeviceDisConnect = CommonLanguage.GetText("IDS_CMS_LOG_DISCONNECT");
@@ -3007,8 +3007,8 @@ namespace DllInstantMan
         {
             InstantViewer[] arrinstantViewer = null;
 
-            CommonLib.Control.PtzCtrl ptz_backup = (CommonLib.Control.PtzCtrl)ResObj.m_lstData[0];
-            if (ptz_backup != null)
+            CommonLib.Control.PtzCtrl ptzCtrl = (CommonLib.Control.PtzCtrl)ResObj.m_lstData[0];
+            if (ptzCtrl != null)
             {
                 lock (ViewerOrderList)
                 {
@@ -3022,7 +3022,7 @@ namespace DllInstantMan
                 {
                     for (int i = 0; i < arrinstantViewer.Length; i++)
                     {
-                        if (ptz_backup.Uuid == arrinstantViewer[i].CurrentCamId)
+                        if (ptzCtrl.Uuid == arrinstantViewer[i].CurrentCamId)
                         {
                             arrinstantViewer[i].OnResponse(ResObj);
                             break;
@@ -3036,9 +3036,9 @@ namespace DllInstantMan
 
         int Res_MediaOpen(RequestObj ResObj)
         {
-            MediaReq Request = ResObj.m_lstData[0] as MediaReq;
+            MediaReq mediaReq = ResObj.m_lstData[0] as MediaReq;
             InstantViewer[] arrinstantViewer = null;
-            if (Request != null)
+            if (mediaReq != null)
             {
                 lock (ViewerOrderList)
                 {
@@ -3141,16 +3141,16 @@ namespace DllInstantMan
                 case REQ_TYPE.CMS_REQ_POLICY:
                     if (ResObj.m_nSubCommand == SUB_REQ_TYPE.CMS_REQ_STREAM_AUTHORITY_PLAYBACK_S && (ResObj.m_nResCode == RES_CODE.RES_SUCCESS || ResObj.m_nResCode == RES_CODE.RES_ERR_SUCCESS_SOME))
                     {
-                        lock (m_dicAuthoritedDevcie)
+                        lock (m_dicAuthorizedDevice)
                         {
                             if (ResObj.m_lstData.Count != 0)
                             {
-                                CommonLib.Control.SearchAuthority reqObj = ResObj.m_lstData[0] as CommonLib.Control.SearchAuthority;
-                                if (reqObj != null && !m_dicAuthoritedDevcie.ContainsKey(reqObj.Uuid))
+                                CommonLib.Control.SearchAuthority authority = ResObj.m_lstData[0] as CommonLib.Control.SearchAuthority;
+                                if (authority != null && !m_dicAuthorizedDevice.ContainsKey(authority.Uuid))
                                 {
                                     List<Guid> lstTmp = new List<Guid>();
                                     lstTmp.Add(ResObj.m_nNodeUuid);
-                                    m_dicAuthoritedDevcie[reqObj.Uuid] = lstTmp;
+                                    m_dicAuthorizedDevice[authority.Uuid] = lstTmp;
 
                                 }
                             }
@@ -3208,12 +3208,12 @@ namespace DllInstantMan
 
         public bool GetAssignedDevice(Guid CamGuid)
         {
-            List<BaseConfig> siteConfigList1 = m_DataCenter.GetConfigList(CONFIGURATION_TYPE.SITE);
-            if (siteConfigList1 == null || siteConfigList1.Count == 0)
+            List<BaseConfig> siteConfigList = m_DataCenter.GetConfigList(CONFIGURATION_TYPE.SITE);
+            if (siteConfigList == null || siteConfigList.Count == 0)
             {
                 return false;
             }
-            SiteTable sitetable = m_DataCenter.GetSiteTable(siteConfigList1[0].Uuid);
+            SiteTable sitetable = m_DataCenter.GetSiteTable(siteConfigList[0].Uuid);
             List<SiteTable.ChannelNode> nodes = sitetable.List;
 
             SiteTable.ChannelNode node = nodes.Find(ch => ch.m_Uuid == CamGuid);
@@ -3345,17 +3345,17 @@ namespace DllInstantMan
             }
         }
 
-        public void ReceiveLogResult(RequestObj LogObj)
+        public void ReceiveLogResult(RequestObj ResObj)
         {
-            if (LogObj.m_lstData[0].GetType() == typeof(CommonLib.Control.LogQuery))
+            if (ResObj.m_lstData[0].GetType() == typeof(CommonLib.Control.LogQuery))
             {
-                CommonLib.Control.LogQuery logQuery = (CommonLib.Control.LogQuery)LogObj.m_lstData[0];
+                CommonLib.Control.LogQuery logQuery = (CommonLib.Control.LogQuery)ResObj.m_lstData[0];
                 if (logQuery.m_bReport)
                 {
                     try
                     {
                         SetXmlDocument(logQuery.m_xmlBuffer);
-                        if (LogObj.m_nParam == 2)
+                        if (ResObj.m_nParam == 2)
                         {
                             // The report covers the previous month. In January that is December of
                             // the previous year.
@@ -3388,7 +3388,7 @@ namespace DllInstantMan
                     }
                     catch (Exception ex)
                     {
-                        Trace.WriteLine(string.Format("[EXCEPTION] OnResponseEx의 OnResponse(CMD:{0})에서 예외발생!, {1}", LogObj.m_nCommand, ex.Message));
+                        Trace.WriteLine(string.Format("[EXCEPTION] OnResponseEx의 OnResponse(CMD:{0})에서 예외발생!, {1}", ResObj.m_nCommand, ex.Message));
                     }
                 }
             }
@@ -3447,12 +3447,12 @@ namespace DllInstantMan
             CommonLib.Control.LogQuery filter = m_ScheduledReportMan.ScheduleMonthlyReport(true);
             if (filter != null)
             {
-                CheckAssingedDeviceForReport(ref filter);
+                CheckAssignedDeviceForReport(ref filter);
                 RequestXML(filter, CommonLib.Control.LogQueryType.MONTHLY_REPORT);
             }
         }
 
-        private void CheckAssingedDeviceForReport(ref CommonLib.Control.LogQuery filter)
+        private void CheckAssignedDeviceForReport(ref CommonLib.Control.LogQuery filter)
         {
             if (filter.m_lstDevUuid.Count != 0)
             {
@@ -3476,7 +3476,7 @@ namespace DllInstantMan
                     CommonLib.Control.LogQuery filter = m_ScheduledReportMan.ScheduleMonthlyReport(false);
                     if (filter != null)
                     {
-                        CheckAssingedDeviceForReport(ref filter);
+                        CheckAssignedDeviceForReport(ref filter);
                         RequestXML(filter, CommonLib.Control.LogQueryType.MONTHLY_REPORT);
                     }
                 }
@@ -3563,10 +3563,10 @@ namespace DllInstantMan
             }
         }
 
-        public string GetRfCardid(string logDescrition)
+        public string GetRfCardid(string logDescription)
         {
             List<string> lstToken = new List<string>();
-            bool bParsed = CommUtil.ParseStrings(logDescrition, '^', ref lstToken);
+            bool bParsed = CommUtil.ParseStrings(logDescription, '^', ref lstToken);
             if (bParsed)
             {
                 // lstToken[3] assumes at least four '^'-separated fields.

@@ -163,7 +163,7 @@ namespace DllInstantMan
                 case 3000: return l.strVideoLoss;
                 case 3002: return l.strDeviceDisConnect;
                 case 4000: return l.strSystem;
-                case 5000: return l.strIvDtect;
+                case 5000: return l.strIvDetect;
                 case 5001: return l.strPassing;
                 case 5002: return l.strEntering;
                 case 5003: return l.strExiting;
@@ -171,7 +171,7 @@ namespace DllInstantMan
                 case 5005: return l.strDisAppearing;
                 case 5006: return l.strSceneChange;
                 case 5007: return l.strTracking;
-                case 5008: return l.strFaceDectect;
+                case 5008: return l.strFaceDetect;
                 case 5009: return l.strIllegalParking;
                 case 5010: return l.strCrowding;
                 case 5011: return l.strWrongWay;
@@ -340,14 +340,14 @@ namespace DllInstantMan
 
         public void SetIMVPreset()
         {
-            ImvPreset preset = m_CurInsPopUpInfo.imvPrest;
+            ImvPreset preset = m_CurInsPopUpInfo.imvPreset;
             if (preset.bImmerVison)
                 m_InsXScreen.SetPreset(string.Format("IMV preset P{0} T{1} Z{2}", preset.fPan, preset.fTilt, preset.fZoom));
         }
 
         public void SetFishEyePreset()
         {
-            ImvPreset preset = m_CurInsPopUpInfo.imvPrest;
+            ImvPreset preset = m_CurInsPopUpInfo.imvPreset;
             if (preset.bFishEye)
                 m_InsXScreen.SetPreset(string.Format("Fisheye preset P{0} T{1} Z{2}", preset.fPan, preset.fTilt, preset.fZoom));
         }
@@ -362,7 +362,7 @@ namespace DllInstantMan
                 EventHandler handler = CloseEvent;
                 CloseEvent = null;
                 if (handler != null)
-                    handler(new CloseInfo { xsreenid = m_nScreenID, order = Order, Width = Width, Height = Height, nUID = m_CurInsPopUpInfo.m_nPlayBackUID, bPlayBack = m_CurInsPopUpInfo.bPlayBack }, EventArgs.Empty);
+                    handler(new CloseInfo { xscreenid = m_nScreenID, order = Order, Width = Width, Height = Height, nUID = m_CurInsPopUpInfo.m_nPlayBackUID, bPlayBack = m_CurInsPopUpInfo.bPlayBack }, EventArgs.Empty);
             }
         }
 

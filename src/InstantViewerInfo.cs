@@ -21,7 +21,7 @@ namespace DllInstantMan
         public bool bVideoExport;
         public SYSTEM_TIME PlaybackTimestamp;
         public SYSTEM_TIME EventOccurTime;
-        public ImvPreset imvPrest = new ImvPreset();
+        public ImvPreset imvPreset = new ImvPreset();
     }
 
     /// <summary>
@@ -42,7 +42,7 @@ namespace DllInstantMan
     /// </summary>
     public class CloseInfo
     {
-        public uint xsreenid;
+        public uint xscreenid;
         public int order;
         public int Width;
         public int Height;
@@ -58,11 +58,11 @@ namespace DllInstantMan
         public List<string> KeyWordList = new List<string>();
         public string strTitle = "", strlbTime = "", strlbStatus = "", strlbUserName = "", strlbEvtType = "", strlbType = "";
         public string strlbConfirm = "", strbtConfirm = "", strlbDescription = "", strlbDeviceTime = "", strbtnGoto = "", strRepeatPlayback = "";
-        public string strNowPecent = "", strZoomIn = "", strZoomOut = "", strOriginalSize = "";
+        public string strNowPercent = "", strZoomIn = "", strZoomOut = "", strOriginalSize = "";
         public string strDevice = "", strOccurTime = "", strConfirmTime = "", strLinkedCam = "";
         public string strMotion = "", strSensor = "", strPassing = "", strEntering = "", strExiting = "", strAppearing = "", strDisAppearing = "";
-        public string strSceneChange = "", strTracking = "", strFaceDectect = "", strIllegalParking = "", strCrowding = "", strWrongWay = "";
-        public string strVaMd = "", strVaMdZone = "", strVideoLoss = "", strSystem = "", strIvDtect = "", strAudioDetection = "", strDeviceDisConnect = "";
+        public string strSceneChange = "", strTracking = "", strFaceDetect = "", strIllegalParking = "", strCrowding = "", strWrongWay = "";
+        public string strVaMd = "", strVaMdZone = "", strVideoLoss = "", strSystem = "", strIvDetect = "", strAudioDetection = "", strDeviceDisConnect = "";
         public string strScreenCapture = "", strWrongPath = "", strNotEnoughStorage = "", strScreenCaptureCompleted = "", strScreenCaptureSucceed = "", strPrintInfoFromText = "";
         public string strConfirmed = "", strLog = "", strNew = "";
     }

@@ -63,9 +63,9 @@ namespace Tests
 
                 s.Line("action CAM-PANO CAMERA|IMVPRESET CAM-PANO preset=30,10,2");
                 InstantViewer pano = s.WaitViewers(2)[1];
-                Assert.True(pano.m_CurInsPopUpInfo.imvPrest.bImmerVison);
+                Assert.True(pano.m_CurInsPopUpInfo.imvPreset.bImmerVison);
                 s.Line("action CAM-PANO IMVPRESET CAM-PANO preset=5,6,7");
-                Assert.True(Session.WaitFor(() => pano.m_CurInsPopUpInfo.imvPrest.fPan == 5));
+                Assert.True(Session.WaitFor(() => pano.m_CurInsPopUpInfo.imvPreset.fPan == 5));
                 Assert.Equal(2, s.Viewers.Count);
             }
         }

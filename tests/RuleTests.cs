@@ -67,7 +67,7 @@ namespace Tests
                         return type.Value.Select(p =>
                         {
                             InstantViewer viewer = new InstantViewer();
-                            man.SetInstantViewerLocaion(ref viewer, true);
+                            man.SetInstantViewerLocation(ref viewer, true);
                             Point location = viewer.Location;
                             viewer.Dispose();
                             return location;
