@@ -860,8 +860,7 @@ namespace DllInstantMan
                                                 {
                                                     arrinstantViewer[i].EnablePlayBackUI(true);
 
-                                                    int nRet = 0;
-                                                    nRet = arrinstantViewer[i].Request_Authority(new DeleRequest(this.Request), GetParentUID(InsPopupInfo.m_nPlayBackUID), InsPopupInfo.m_nPlayBackUID, true);
+                                                    int nRet = arrinstantViewer[i].Request_Authority(new DeleRequest(this.Request), GetParentUID(InsPopupInfo.m_nPlayBackUID), InsPopupInfo.m_nPlayBackUID, true);
                                                     if (nRet == -1)
                                                     {
                                                         arrinstantViewer[i].Request_SearchCalendar(InsPopupInfo.m_nPlayBackUID);
@@ -997,8 +996,7 @@ namespace DllInstantMan
                                             else
                                             {
                                                 arrinstantViewer[i].EnablePlayBackUI(true);
-                                                int nRet = 0;
-                                                nRet = arrinstantViewer[i].Request_Authority(new DeleRequest(this.Request), DeviceUid, InsPopupInfo.ActionCamList[0], true);
+                                                int nRet = arrinstantViewer[i].Request_Authority(new DeleRequest(this.Request), DeviceUid, InsPopupInfo.ActionCamList[0], true);
                                                 if (nRet == -1)
                                                 {
                                                     arrinstantViewer[i].Request_SearchCalendar(InsPopupInfo.m_nPlayBackUID);
@@ -1102,12 +1100,11 @@ namespace DllInstantMan
                 {
                     TimeSpan checktime = pcTime - DeviceTime;
 
-                    SYSTEM_TIME nowDate = SYSTEM_TIME.Now;
-                    datetime = nowDate.AddSeconds((int)checktime.TotalSeconds * -1);
+                    datetime = SYSTEM_TIME.Now.AddSeconds((int)checktime.TotalSeconds * -1);
 
                     if (sysDeviceTime.AddSeconds(30) <= datetime)
                     {
-                        return sysPlaytime; ;
+                        return sysPlaytime;
                     }
                     else
                     {
@@ -1144,8 +1141,7 @@ namespace DllInstantMan
                 {
                     TimeSpan checktime = pcTime - DeviceTime;
 
-                    CommonLib.SYSTEM_TIME PrevDate = CommonLib.SYSTEM_TIME.Now;
-                    datetime = PrevDate.AddSeconds((int)checktime.TotalSeconds * -1);
+                    datetime = CommonLib.SYSTEM_TIME.Now.AddSeconds((int)checktime.TotalSeconds * -1);
 
 
 
@@ -1156,8 +1152,7 @@ namespace DllInstantMan
                     {
                         if (bContext)
                         {
-                            int iEventPreTime = 30;
-                            iEventPreTime = CommonLib.Channels.DataCenter.GetInstance().SysInfo.m_nSeqPlayPreTime;
+                            int iEventPreTime = CommonLib.Channels.DataCenter.GetInstance().SysInfo.m_nSeqPlayPreTime;
                             if (iEventPreTime < 30)
                                 iEventPreTime = 30;
                             return sysDeviceTime.AddSeconds(-iEventPreTime);
@@ -1172,8 +1167,7 @@ namespace DllInstantMan
                     }
                     else
                     {
-                        int iEventPreTime = 30;
-                        iEventPreTime = CommonLib.Channels.DataCenter.GetInstance().SysInfo.m_nSeqPlayPreTime;
+                        int iEventPreTime = CommonLib.Channels.DataCenter.GetInstance().SysInfo.m_nSeqPlayPreTime;
                         if (iEventPreTime < 30)
                             iEventPreTime = 30;
                         return sysDeviceTime.AddSeconds(-iEventPreTime);
@@ -1182,14 +1176,12 @@ namespace DllInstantMan
                 else
                 {
                     TimeSpan checktime = DeviceTime - pcTime;
-                    CommonLib.SYSTEM_TIME datetime2;
-                    datetime2 = CommonLib.SYSTEM_TIME.Now.AddSeconds((int)checktime.TotalSeconds);
+                    CommonLib.SYSTEM_TIME datetime2 = CommonLib.SYSTEM_TIME.Now.AddSeconds((int)checktime.TotalSeconds);
                     if (sysDeviceTime.AddSeconds(30) <= datetime2)
                     {
                         if (bContext)
                         {
-                            int iEventPreTime = 30;
-                            iEventPreTime = CommonLib.Channels.DataCenter.GetInstance().SysInfo.m_nSeqPlayPreTime;
+                            int iEventPreTime = CommonLib.Channels.DataCenter.GetInstance().SysInfo.m_nSeqPlayPreTime;
                             if (iEventPreTime < 30)
                                 iEventPreTime = 30;
                             return sysDeviceTime.AddSeconds(-iEventPreTime);
@@ -1204,8 +1196,7 @@ namespace DllInstantMan
                     }
                     else
                     {
-                        int iEventPreTime = 30;
-                        iEventPreTime = CommonLib.Channels.DataCenter.GetInstance().SysInfo.m_nSeqPlayPreTime;
+                        int iEventPreTime = CommonLib.Channels.DataCenter.GetInstance().SysInfo.m_nSeqPlayPreTime;
                         if (iEventPreTime < 30)
                             iEventPreTime = 30;
                         return sysDeviceTime.AddSeconds(-iEventPreTime);
@@ -1290,8 +1281,7 @@ namespace DllInstantMan
                         {
                             foreach(KeyValuePair<Guid, List<Guid>> kvp in m_dicAuthorizedDevice)
                             {
-                                List<Guid> lstDeviceUid = kvp.Value;
-                                dicTmp[kvp.Key] = lstDeviceUid;
+                                dicTmp[kvp.Key] = kvp.Value;
                             }
                             
                             foreach (KeyValuePair<Guid, List<Guid>> kvp in dicTmp)
@@ -1463,13 +1453,11 @@ namespace DllInstantMan
             BaseUnit channel = m_DataCenter.GetChannel(uid);
             if (channel != null && channel is CommonLib.Channels.Camera)
             {
-                CommonLib.Channels.Camera cam = (CommonLib.Channels.Camera)channel;
-                return cam.ParentUuid;
+                return channel.ParentUuid;
             }
             else if(channel != null && channel.GetType() == typeof(CommonLib.Channels.Epos))
             {
-                CommonLib.Channels.Epos epos = (CommonLib.Channels.Epos)channel;
-                return epos.ParentUuid;
+                return channel.ParentUuid;
             }
             return Guid.Empty;
         }
@@ -1716,7 +1704,7 @@ namespace DllInstantMan
 
                 // Type 9101 logs are timed from PlayTimeTick through GetPosTime instead of the
                 // device tick.
-                if ((int)log.m_nType == 9101)
+                if (log.m_nType == 9101)
                 {
                     sysTime = GetPosTime(log);
 
@@ -1792,7 +1780,7 @@ namespace DllInstantMan
             {
                 EventActionInfo actionInfo = evtobj.m_lstData[0] as EventActionInfo;
                 //소리재생 및 인스턴트 
-                if (actionInfo != null && (actionInfo.m_nActionType & (uint)CommonLib.Channels.EVENT_ACTION.SND_BUZZER) == 4)
+                if (actionInfo != null && (actionInfo.m_nActionType & (uint)CommonLib.Channels.EVENT_ACTION.SND_BUZZER) == (uint)CommonLib.Channels.EVENT_ACTION.SND_BUZZER)
                 {
                     PlaySound();
                 }
@@ -1902,7 +1890,7 @@ namespace DllInstantMan
                             }
 
                             SYSTEM_TIME sysTime = new SYSTEM_TIME();
-                            if ((int)InsPopInfo.log.m_nType == 9101)
+                            if (InsPopInfo.log.m_nType == 9101)
                             {
                                 MQ_Event decListenerevent = InsPopInfo.log.m_evtExtraInfo as MQ_Event;
                                 if(decListenerevent != null)
@@ -2126,8 +2114,7 @@ namespace DllInstantMan
             }
             else if(EvtObj.m_lstData[0].GetType() == typeof(EventLogTagObj))
             {
-                EventLogTagObj tag = new EventLogTagObj();
-                tag = (EventLogTagObj)EvtObj.m_lstData[0];
+                EventLogTagObj tag = (EventLogTagObj)EvtObj.m_lstData[0];
                 cLog = new Log();
                 cLog.Uuid = tag.m_nUID;
                 cLog.m_DeviceUuid = tag.m_nDevUID;
@@ -2150,14 +2137,12 @@ namespace DllInstantMan
 
                 cLog.m_nLogID = tag.LogUid;
 
-                DateTime dtTmp = tag.DtConfirmTime;
                 // Year 1 is DateTime's default value and marks a time that was never set, so the
                 // Log keeps its own value.
-                if (dtTmp.Year != 1)
+                if (tag.DtConfirmTime.Year != 1)
                     cLog.m_tConfirmTime = tag.DtConfirmTime; //확인 시간
 
-                dtTmp = tag.DtOccurrencePCTime;
-                if (dtTmp.Year != 1)
+                if (tag.DtOccurrencePCTime.Year != 1)
                     cLog.m_tTime = tag.DtOccurrencePCTime; //pc time
 
                 if (tag.DtOccurrenceDeviceTime.Year != 1)
@@ -2166,9 +2151,9 @@ namespace DllInstantMan
                 cLog.m_strKeyword = tag.Keyword;//키워드
                 cLog.m_nSourceType = tag.CurrentLog.m_nSourceType;
                 cLog.m_strLogMsg = tag.CurrentLog.m_strLogMsg;
-                if(EvtObj.m_lstData[0] is EventLogTagObj && (EvtObj.m_lstData[0] as EventLogTagObj).PlayTimeTick !=0)
+                if(tag.PlayTimeTick !=0)
                 {
-                    cLog.PlayTimeTick = (EvtObj.m_lstData[0] as EventLogTagObj).PlayTimeTick;
+                    cLog.PlayTimeTick = tag.PlayTimeTick;
                 }
                 
                 
@@ -2226,8 +2211,8 @@ namespace DllInstantMan
             {
 
                 RequestObj req = new RequestObj();
-                req.m_nCommand = (REQ_TYPE.CMS_REQ_GET_OBJECT);
-                req.m_nSubCommand = (SUB_REQ_TYPE.CMS_REQ_SYSTEM);
+                req.m_nCommand = REQ_TYPE.CMS_REQ_GET_OBJECT;
+                req.m_nSubCommand = SUB_REQ_TYPE.CMS_REQ_SYSTEM;
                 this.Request(ref req);
 
                 // 최대 Viewer Count 만큼  Id Dic을 초기화 함.
@@ -2308,17 +2293,16 @@ namespace DllInstantMan
             BaseUnit unit = m_DataCenter.GetChannel(nUID);
             if (unit != null)
             {
-                BaseUnit unitchild = unit;
                 CommonLib.Channels.Recorder Tmp_DeviceInfo = null;
                 // A channel of type 0x1008 is taken as the recorder itself; any other channel uses
                 // its parent for the time zone.
-                if ((int)(unitchild.ChannelType) == 0x1008)
+                if ((int)(unit.ChannelType) == 0x1008)
                 {
-                    Tmp_DeviceInfo = (Recorder)unitchild;
+                    Tmp_DeviceInfo = (Recorder)unit;
                 }
                 else
                 {
-                    Tmp_DeviceInfo = m_DataCenter.GetChannel(unitchild.ParentUuid) as CommonLib.Channels.Recorder;
+                    Tmp_DeviceInfo = m_DataCenter.GetChannel(unit.ParentUuid) as CommonLib.Channels.Recorder;
                 }
                 if (Tmp_DeviceInfo != null && Tmp_DeviceInfo.GetType() == typeof(CommonLib.Channels.Recorder))
                 {
@@ -2331,8 +2315,7 @@ namespace DllInstantMan
 
         public SYSTEM_TIME GetPosTime(Log log)
         {
-            TimeZoneInfo2 tzi = null;
-            tzi = GetDeviceTzi(log.Uuid);
+            TimeZoneInfo2 tzi = GetDeviceTzi(log.Uuid);
             
             DateTime ntime = new DateTime();
             SYSTEM_TIME time = new SYSTEM_TIME();
@@ -2348,7 +2331,7 @@ namespace DllInstantMan
 
             if (tzi != null)  // 타임존 정보가 있다면 타임존을 변환한다.
             {
-                DateTime utcTime = CommUtil.ConvertTimeTToDateTime((long)systick, DateTimeKind.Utc);
+                DateTime utcTime = CommUtil.ConvertTimeTToDateTime(systick, DateTimeKind.Utc);
 
                 TimeZoneInfo timezoneInfo = tzi.GetTimeZoneInfo();
                 ntime = TimeZoneInfo.ConvertTime(utcTime, timezoneInfo);
@@ -2384,9 +2367,7 @@ namespace DllInstantMan
 
         public SYSTEM_TIME GetTime(Log log)
         {
-            TimeZoneInfo2 tzi = null;
-
-            tzi = GetDeviceTzi(log.Uuid);
+            TimeZoneInfo2 tzi = GetDeviceTzi(log.Uuid);
             DateTime ntime = new DateTime();
             SYSTEM_TIME time = new SYSTEM_TIME();
 
@@ -2394,14 +2375,14 @@ namespace DllInstantMan
 
             if (tzi != null)  // 타임존 정보가 있다면 타임존을 변환한다.
             {
-                DateTime utcTime = CommUtil.ConvertTimeTToDateTime((uint)systick, DateTimeKind.Utc);
+                DateTime utcTime = CommUtil.ConvertTimeTToDateTime(systick, DateTimeKind.Utc);
 
                 TimeZoneInfo timezoneInfo = tzi.GetTimeZoneInfo();
                 ntime = TimeZoneInfo.ConvertTime(utcTime, timezoneInfo);
             }
             else  // 없다면 단순 Local 로 변경
             {
-                DateTime dateTime = CommUtil.ConvertTimeTToDateTime((uint)systick, DateTimeKind.Local);
+                DateTime dateTime = CommUtil.ConvertTimeTToDateTime(systick, DateTimeKind.Local);
                 time = new SYSTEM_TIME(dateTime.Year, dateTime.Month, dateTime.Day, dateTime.Hour, dateTime.Minute, dateTime.Second, 0);
             }
 
@@ -2435,12 +2416,11 @@ namespace DllInstantMan
                     {
                         ManualPlayerPopupRect = logtag.MonitorRect;    
 
-                        Log newLog = new Log();
-                        newLog = MakeLog(EvtObj);
+                        Log newLog = MakeLog(EvtObj);
                         if (newLog != null)
                         {
                             // 원래 디바이스 시간으로 변경한다
-                            if((int)logtag.m_nType != 9101)
+                            if(logtag.m_nType != 9101)
                             {
                                 // Manual plays of non-POS logs run from the device time instead of
                                 // the PC time.
@@ -2455,7 +2435,7 @@ namespace DllInstantMan
             }
             else        // list
             {
-                EventLogTagObj logtag= new EventLogTagObj();
+                EventLogTagObj logtag;
                 if(EvtObj.m_lstData.Count > 0)
                 {
                     logtag = EvtObj.m_lstData[0] as EventLogTagObj;
@@ -3355,7 +3335,7 @@ namespace DllInstantMan
                     try
                     {
                         SetXmlDocument(logQuery.m_xmlBuffer);
-                        if (ResObj.m_nParam == 2)
+                        if (ResObj.m_nParam == (int)CommonLib.Control.LogQueryType.MONTHLY_REPORT)
                         {
                             // The report covers the previous month. In January that is December of
                             // the previous year.
