@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    // Job 12: the scheduled monthly report, saved under <install path>\Report\ with its history.
+    // The scheduled monthly report, saved under <install path>\Report\ with its history.
     public class ReportTests
     {
         static readonly string s_strInstall = Path.Combine(Path.GetTempPath(), "instant-install");
@@ -24,7 +24,7 @@ namespace Tests
         static string History() { string strValue = ""; CommUtil.GetRegValue("Report\\MonthlyHistory", ref strValue); return strValue; }
 
         [Fact]
-        public void Job12_TimerRequestsTheDueReportOnce()
+        public void TimerRequestsTheDueReportOnce()
         {
             Reset();
             UI_INI_CONFIG.SetIniValue("Console", "ScheduleReport", "0"); // no catch-up at login
@@ -50,7 +50,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job12_LoginCatchesUpAMissedReportAndAnEmptyMonthSaysSo()
+        public void LoginCatchesUpAMissedReportAndAnEmptyMonthSaysSo()
         {
             Reset();
             using (Session s = new Session())

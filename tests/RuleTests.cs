@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Tests
 {
-    // The rules the jobs rest on, and the public calls (jobs 13 and 14).
+    // The rules the tasks rest on, the local recording clean-up and the public calls.
     public class RuleTests
     {
         static Guid Uid(string strName) { return Session.Uid(strName); }
@@ -79,7 +79,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job13_RecordingsStayBelowTheDiskLimit()
+        public void RecordingsStayBelowTheDiskLimit()
         {
             using (Session s = new Session())
             {
@@ -94,7 +94,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job14_TimesFollowTheRecorderTimeZone()
+        public void TimesFollowTheRecorderTimeZone()
         {
             using (Session s = new Session(null))
             {
@@ -116,7 +116,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job14_PlaybackStartsBeforeTheEventByThePreTime()
+        public void PlaybackStartsBeforeTheEventByThePreTime()
         {
             using (Session s = new Session(null)) // pre-time 10 s
             {
@@ -134,7 +134,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job14_PublicCalls()
+        public void PublicCalls()
         {
             using (Session s = new Session())
             {

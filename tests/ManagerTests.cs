@@ -12,8 +12,8 @@ using Xunit;
 
 namespace Tests
 {
-    // One test a job of DESIGN.md, through InstantMan joined to the site stand-in as the example joins them.
-    public class JobTests
+    // The manager's tasks, each through InstantMan joined to the site stand-in as the example joins them.
+    public class ManagerTests
     {
         static Guid Uid(string strName) { return Session.Uid(strName); }
         static TileStatus Tile(InstantViewer v) { return Ui.Run(() => v.m_InsXScreen.GetSelectedTileStatus()); }
@@ -21,7 +21,7 @@ namespace Tests
         static bool IsPlayBack(InstantViewer v, string strCam) { TileStatus t = Tile(v); return t.m_bMediaOpen && t.m_bPlayBack && t.m_CamUuid == Uid(strCam); }
 
         [Fact]
-        public void Job01_LoginTakesSystemInfoAndStartsThePopupWorker()
+        public void LoginTakesSystemInfoAndStartsThePopupWorker()
         {
             using (Session s = new Session())
             {
@@ -36,7 +36,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job01_LoginWithoutConfirmTypesTakesTheDefaultKeywords()
+        public void LoginWithoutConfirmTypesTakesTheDefaultKeywords()
         {
             using (Session s = new Session(null))
             {
@@ -50,7 +50,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job02_ActionPopsLiveViewerAndPresetReaimsIt()
+        public void ActionPopsLiveViewerAndPresetReaimsIt()
         {
             using (Session s = new Session())
             {
@@ -71,7 +71,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job02_PlaybackNeedsTheBackupRight()
+        public void PlaybackNeedsTheBackupRight()
         {
             using (Session s = new Session())
             {
@@ -91,7 +91,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job02_ActionsArrivingWhileViewersPopLeaveTheUiFree()
+        public void ActionsArrivingWhileViewersPopLeaveTheUiFree()
         {
             using (Session s = new Session())
             {
@@ -107,7 +107,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job02_TheOldestLiveViewerKeepsTheAuthorityItTakesForPlayback()
+        public void TheOldestLiveViewerKeepsTheAuthorityItTakesForPlayback()
         {
             using (Session s = new Session())
             {
@@ -124,7 +124,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job02_BeyondTheCountTheOldestIsReusedAndARepeatIsIgnored()
+        public void BeyondTheCountTheOldestIsReusedAndARepeatIsIgnored()
         {
             using (Session s = new Session())
             {
@@ -152,7 +152,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job03_AlarmSoundPlaysOnceOrLoopsAndStops()
+        public void AlarmSoundPlaysOnceOrLoopsAndStops()
         {
             using (Session s = new Session())
             {
@@ -171,7 +171,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job04_OpenLinksTheCamerasOfEachSource()
+        public void OpenLinksTheCamerasOfEachSource()
         {
             using (Session s = new Session())
             {
@@ -198,7 +198,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job04_SensorKeepsItsOwnCamerasOnlyWithKeepDeviceEvent()
+        public void SensorKeepsItsOwnCamerasOnlyWithKeepDeviceEvent()
         {
             using (Session s = new Session())
             {
@@ -209,7 +209,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job05_InstantPlayerPlaysBackManualAndListLogs()
+        public void InstantPlayerPlaysBackManualAndListLogs()
         {
             using (Session s = new Session())
             {
@@ -229,7 +229,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job06_ActivateRestoresMinimisedViewers()
+        public void ActivateRestoresMinimisedViewers()
         {
             using (Session s = new Session())
             {
@@ -242,7 +242,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job07_CloseFreesTheSlotCompactsOrdersAndSavesTheSize()
+        public void CloseFreesTheSlotCompactsOrdersAndSavesTheSize()
         {
             using (Session s = new Session())
             {
@@ -267,7 +267,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job07_TimerAndConfirmCloseViewersAndTheLastReleasesAuthority()
+        public void TimerAndConfirmCloseViewersAndTheLastReleasesAuthority()
         {
             using (Session s = new Session())
             {
@@ -289,7 +289,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job08_SettingChangesReachTheViewers()
+        public void SettingChangesReachTheViewers()
         {
             using (Session s = new Session())
             {
@@ -318,7 +318,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job09_EventsReachTheViewersOfTheirCamera()
+        public void EventsReachTheViewersOfTheirCamera()
         {
             using (Session s = new Session())
             {
@@ -337,7 +337,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job10_ShowFlagAndUiLock()
+        public void ShowFlagAndUiLock()
         {
             using (Session s = new Session())
             {
@@ -359,7 +359,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job11_LogoutClosesTheViewersAndStopsTheServiceUntilTheNextLogin()
+        public void LogoutClosesTheViewersAndStopsTheServiceUntilTheNextLogin()
         {
             using (Session s = new Session())
             {
