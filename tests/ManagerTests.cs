@@ -41,8 +41,7 @@ namespace Tests
             using (Session s = new Session(null))
             {
                 DataCenter.GetInstance().SysInfo.m_dicConfirmTypeItem = null;
-                s.Line("login admin 1234");
-                Assert.True(Session.WaitFor(() => Ui.Run(() => s.Man.InstantLanguage.strTitle != "")));
+                s.Login("login admin 1234");
                 Assert.Equal(3, s.Man.InstantLanguage.KeyWordList.Count);
                 s.Line("action DOOR-1 CAMERA CAM-LOBBY");
                 s.WaitViewers(1);

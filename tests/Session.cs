@@ -55,13 +55,17 @@ namespace Tests
             Man = Shell.m_InstantMan;
             Assert.True(WaitFor(() => Site.Count("event CMS_EVENT_SHOW_VIEWER") > 0));
             if (strLogin != null)
-            {
-                Line(strLogin);
-                Assert.True(WaitFor(() => Ui.Run(() => Man.InstantLanguage.strTitle != "")));
-            }
+                Login(strLogin);
         }
 
         public void Line(string strLine) { Site.RunLine(strLine); }
+
+        // Logs in and waits until the manager has taken the system info (its texts are set).
+        public void Login(string strLogin)
+        {
+            Line(strLogin);
+            Assert.True(WaitFor(() => Ui.Run(() => Man.InstantLanguage.strTitle != "")));
+        }
 
         public static bool WaitFor(Func<bool> condition, int nMilliseconds = 5000)
         {
